@@ -13,7 +13,7 @@ namespace KongStrong
     internal static class PrefabDump
     {
         /// <summary>Writes the icons of the named prefabs as PNG files into a folder in the BepInEx cache.</summary>
-        public static void ExportIcons(BepInEx.Logging.ManualLogSource log, string[] names)
+        public static void ExportIcons(BepInEx.Logging.ManualLogSource log, params string[] names)
         {
             // Every export lands in the same folder, so a second run overwrites the files of the
             // same names.
@@ -83,7 +83,7 @@ namespace KongStrong
             }
         }
 
-        public static void Dump(BepInEx.Logging.ManualLogSource log, string[] names)
+        public static void Dump(BepInEx.Logging.ManualLogSource log, params string[] names)
         {
             foreach (string name in names)
             {

@@ -40,7 +40,7 @@ namespace KongStrong
                 float limit = (float)Math.Tanh(Math.Max(1f, boost));
                 for (int i = 0; i < samples.Length; i++)
                 {
-                    samples[i] = boost <= 1f ? samples[i] * gain : (float)Math.Tanh(samples[i] * gain / 0.98f * 0.98f) / limit * 0.98f;
+                    samples[i] = boost <= 1f ? samples[i] * gain : (float)Math.Tanh(samples[i] * gain / 0.98f) / limit * 0.98f;
                 }
 
                 clip.SetData(samples, 0);
