@@ -43,13 +43,13 @@ public class Player : Humanoid
 
 	public StatusEffect m_guardianSE;
 	public readonly List<ItemDrop.ItemData.SharedData> m_foods = new();
-	public string m_lastMessage;
+	public readonly List<string> m_messages = new();
 
-	/// <summary>Shows the localized message and keeps it as the last one.</summary>
+	/// <summary>Shows the localized message and keeps it; the last one is the newest.</summary>
 	public override void Message(MessageHud.MessageType type, string msg)
 	{
-		m_lastMessage = Localization.instance.Localize(msg);
-		Console.WriteLine($"[{type}] {m_lastMessage}");
+		m_messages.Add(Localization.instance.Localize(msg));
+		Console.WriteLine($"[{type}] {m_messages[^1]}");
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -26,7 +26,12 @@ public static class StringExtensionMethods
 
 public class ItemDrop : MonoBehaviour
 {
+	/// <summary>The items lying in the world.</summary>
+	public static readonly List<ItemDrop> s_instances = new();
+
 	public ItemData m_itemData = new();
+
+	private void Awake() => s_instances.Add(this);
 
 	[Serializable]
 	public class ItemData
