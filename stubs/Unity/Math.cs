@@ -17,9 +17,7 @@ public struct Vector2
 	public float magnitude => MathF.Sqrt(x * x + y * y);
 	public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : default;
 
-	public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
 	public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-	public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
 	public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
 	// As in the engine, equality is approximate.
 	public static bool operator ==(Vector2 a, Vector2 b) => (a - b).magnitude < 1e-5f;
@@ -159,8 +157,6 @@ public struct Color
 		this.a = a;
 	}
 
-	public static Color white => new(1, 1, 1);
-
 	public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 }
 
@@ -193,8 +189,6 @@ public struct Bounds
 	}
 
 	public Vector3 extents => size * 0.5f;
-	public Vector3 min => center - extents;
-	public Vector3 max => center + extents;
 
 	public override string ToString() => $"Center: {center}, Extents: {extents}";
 }

@@ -349,11 +349,7 @@ public sealed class Coroutine
 	}
 }
 
-public class YieldInstruction
-{
-}
-
-public sealed class WaitForSeconds(float seconds) : YieldInstruction
+public sealed class WaitForSeconds(float seconds)
 {
 	internal readonly float seconds = seconds;
 }

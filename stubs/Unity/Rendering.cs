@@ -67,7 +67,6 @@ public sealed class Shader : Object
 public class Material(Shader shader) : Object
 {
 	private readonly Dictionary<string, object> _properties = new();
-	private readonly HashSet<string> _keywords = new();
 
 	public Shader shader { get; set; } = shader;
 	public int renderQueue { get; set; } = 2000;
@@ -87,11 +86,13 @@ public class Material(Shader shader) : Object
 	public bool HasProperty(string property) => _properties.ContainsKey(property);
 	public string[] GetTexturePropertyNames() => _properties.Where(p => p.Value is Texture).Select(p => p.Key).ToArray();
 	public void SetFloat(string property, float value) => _properties[property] = value;
-	public float GetFloat(string property) => _properties.GetValueOrDefault(property) is float f ? f : 0f;
 	public void SetColor(string property, Color value) => _properties[property] = value;
 	public Color GetColor(string property) => _properties.GetValueOrDefault(property) is Color c ? c : default;
-	public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-	public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
+
+	/// <summary>Keywords pick shader variants; nothing is drawn here.</summary>
+	public void EnableKeyword(string keyword)
+	{
+	}
 }
 
 public sealed class MeshFilter : Component
@@ -189,8 +190,6 @@ public class Texture : Object
 public sealed class Texture2D : Texture
 {
 	public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipChain = true) => Resize(width, height);
-
-	public Color GetPixel(int x, int y) => pixels[y * width + x];
 
 	/// <summary>Decodes a PNG into this texture; false when the data is no PNG.</summary>
 	public bool LoadImage(byte[] data)
