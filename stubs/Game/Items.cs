@@ -71,7 +71,6 @@ public class ItemDrop : MonoBehaviour
 /// <summary>Width times height slots, each holding one stack.</summary>
 public class Inventory(string name, int w, int h)
 {
-	public readonly string m_name = name;
 	private readonly List<ItemDrop.ItemData> m_inventory = new();
 
 	public List<ItemDrop.ItemData> GetAllItems() => m_inventory;

@@ -45,21 +45,18 @@ public class Object
 
 	public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
-	public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-	{
-		var copy = Instantiate(original, null);
-		var t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
-		t.localPosition = position;
-		t.localRotation = rotation;
-		return copy;
-	}
+	public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+		Copy(original, null, position, rotation);
+
+	public static T Instantiate<T>(T original, Transform parent) where T : Object =>
+		Copy(original, parent, null, null);
 
 	/// <summary>
 	/// Copies a GameObject tree: each component field by field, references into the tree pointed
-	/// at the copy, [Serializable] plain data copied, everything else shared. The copy wakes up
-	/// when it is active in the world.
+	/// at the copy, [Serializable] plain data copied, everything else shared. The copy is placed,
+	/// then wakes up when it is active in the world.
 	/// </summary>
-	public static T Instantiate<T>(T original, Transform parent) where T : Object
+	private static T Copy<T>(T original, Transform parent, Vector3? position, Quaternion? rotation) where T : Object
 	{
 		var source = original as GameObject ?? ((Component)(Object)original).gameObject;
 		var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -74,6 +71,8 @@ public class Object
 		{
 			root.transform.parent = parent;
 		}
+		root.transform.localPosition = position ?? root.transform.localPosition;
+		root.transform.localRotation = rotation ?? root.transform.localRotation;
 		root.Wake();
 		return (T)map[original];
 	}
