@@ -40,6 +40,8 @@ namespace KongStrong
                     Texture2D readable = Readable(icon);
                     System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, name + ".png"), readable.EncodeToPNG());
                     log.LogInfo($"=== ICON {name}: {readable.width}x{readable.height} -> {folder}");
+                    // The copy is a native texture of its own; it is freed once written.
+                    Object.DestroyImmediate(readable);
                 }
                 catch (System.Exception e)
                 {
