@@ -1,5 +1,4 @@
 using HarmonyLib;
-using Jotunn.Entities;
 using Jotunn.Managers;
 using UnityEngine;
 using Xunit;
@@ -11,9 +10,6 @@ namespace KongStrong.Tests;
 /// <summary>One test for each job of the plugin, through the game as the start joins it.</summary>
 public class JobTests
 {
-	private static CustomItem Item(string name) => ItemManager.Instance.Items.First(i => i.ItemPrefab.name == name);
-	private static CustomPiece Piece(string name) => PieceManager.Instance.Pieces.First(p => p.PiecePrefab.name == name);
-	private static string Costs(Jotunn.Configs.RequirementConfig[] requirements) => string.Join(",", requirements.Select(r => $"{r.Item}:{r.Amount}"));
 	private static int Count(string token) => LocalPlayer.GetInventory().CountItems(token);
 
 	[Fact]

@@ -1,4 +1,3 @@
-using Jotunn.Managers;
 using UnityEngine;
 using Xunit;
 using static KongStrong.Tests.World;
@@ -12,8 +11,8 @@ public class RuleTests
 	[Fact]
 	public void Ingredients_skip_empty_entries_default_to_one_and_warn_about_bad_ones()
 	{
-		var costs = PieceManager.Instance.Pieces.First(p => p.PiecePrefab.name == "piece_kong_fridge").Config.Requirements;
-		Assert.Equal("FineWood:6,Bronze:1,FreezeGland:1,Nothing:2,Wood:1", string.Join(",", costs.Select(r => $"{r.Item}:{r.Amount}")));
+		var costs = Piece("piece_kong_fridge").Config.Requirements;
+		Assert.Equal("FineWood:6,Bronze:1,FreezeGland:1,Nothing:2,Wood:1", Costs(costs));
 		Assert.All(costs, r => Assert.True(r.Recover));
 		Assert.Contains("Invalid amount in ingredient ' FreezeGland:x ', using 1.", Warnings);
 		Assert.Contains("piece_kong_fridge: ingredient 'Nothing' was not found, check the prefab name.", Warnings);

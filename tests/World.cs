@@ -3,6 +3,8 @@ using System.Runtime.Loader;
 using System.Text;
 using BepInEx.Bootstrap;
 using BepInEx.Logging;
+using Jotunn.Configs;
+using Jotunn.Entities;
 using Jotunn.Managers;
 using UnityEngine;
 using Xunit;
@@ -69,6 +71,9 @@ public static class World
 	}
 
 	public static GameObject Prefab(string name) => ZNetScene.instance.GetPrefab(name);
+	public static CustomItem Item(string name) => ItemManager.Instance.Items.First(i => i.ItemPrefab.name == name);
+	public static CustomPiece Piece(string name) => PieceManager.Instance.Pieces.First(p => p.PiecePrefab.name == name);
+	public static string Costs(RequirementConfig[] requirements) => string.Join(",", requirements.Select(r => $"{r.Item}:{r.Amount}"));
 
 	public static ItemDrop.ItemData Give(string prefab, int amount = 1)
 	{
