@@ -147,12 +147,12 @@ namespace KongStrong
         private static float RoundedSquare(float a) => 1f / Mathf.Pow(Mathf.Pow(Mathf.Abs(Mathf.Cos(a)), 4f) + Mathf.Pow(Mathf.Abs(Mathf.Sin(a)), 4f), 0.25f);
 
         public static Mesh Can() => Lathe("kong_can", new[] {
-            new Ring(0, 0.006f, 0), new Ring(0.040f, 0, 0.03f), new Ring(0.050f, 0.010f, DoorThickness), new Ring(0.050f, 0.018f, 0.08f),
+            new Ring(0, 0.006f, 0), new Ring(0.040f, 0, 0.03f), new Ring(0.050f, 0.010f, 0.06f), new Ring(0.050f, 0.018f, 0.08f),
             new Ring(0.050f, 0.208f, 0.88f), new Ring(0.046f, 0.226f, 0.92f), new Ring(0.042f, 0.236f, 0.95f), new Ring(0.043f, 0.240f, 0.96f), new Ring(0.038f, 0.236f, 0.98f), new Ring(0, 0.232f, 1) });
 
         public static Mesh CrushedCan() => Lathe("kong_can_crushed", new[] {
-            new Ring(0, 0.006f, 0), new Ring(0.044f, 0, 0.03f), new Ring(0.054f, 0.010f, DoorThickness), new Ring(0.058f, 0.040f, 0.30f), new Ring(0.050f, 0.075f, 0.50f),
-            new Ring(DoorThickness, 0.110f, 0.70f), new Ring(0.050f, 0.140f, 0.92f), new Ring(0.043f, 0.150f, 0.96f), new Ring(0, 0.146f, 1) },
+            new Ring(0, 0.006f, 0), new Ring(0.044f, 0, 0.03f), new Ring(0.054f, 0.010f, 0.06f), new Ring(0.058f, 0.040f, 0.30f), new Ring(0.050f, 0.075f, 0.50f),
+            new Ring(0.060f, 0.110f, 0.70f), new Ring(0.050f, 0.140f, 0.92f), new Ring(0.043f, 0.150f, 0.96f), new Ring(0, 0.146f, 1) },
             24, a => 1f + 0.07f * Mathf.Sin(a * 3f) + 0.04f * Mathf.Sin(a * 7f + 1f));
 
         public static Mesh SkyrBottle() => Lathe("kong_skyr", new[] { new Ring(0, 0.004f, 0), new Ring(0.050f, 0, 0.02f), new Ring(0.055f, 0.012f, 0.05f),
@@ -160,7 +160,7 @@ namespace KongStrong
             new Ring(0.050f, 0.185f, 0.72f), new Ring(0.036f, 0.205f, 0.82f), new Ring(0.024f, 0.215f, 0.86f), new Ring(0.024f, 0.222f, 0.9f), new Ring(0.029f, 0.222f, 0.9f), new Ring(0.029f, 0.255f, 0.98f), new Ring(0, 0.258f, 1) });
 
         public static Mesh MeadBottle() => Lathe("kong_meadbottle", new[] { new Ring(0, 0.005f, 0), new Ring(0.058f, 0, 0.03f), new Ring(0.065f, 0.015f, 0.08f),
-            new Ring(0.065f, 0.050f, 0.2f), new Ring(0.065f, 0.170f, 0.62f), new Ring(DoorThickness, 0.195f, 0.70f), new Ring(0.035f, 0.225f, 0.80f),
+            new Ring(0.065f, 0.050f, 0.2f), new Ring(0.065f, 0.170f, 0.62f), new Ring(0.060f, 0.195f, 0.70f), new Ring(0.035f, 0.225f, 0.80f),
             new Ring(0.022f, 0.250f, 0.88f), new Ring(0.022f, 0.265f, 0.92f), new Ring(0.026f, 0.265f, 0.93f), new Ring(0.026f, 0.295f, 0.99f), new Ring(0, 0.298f, 1) });
 
         public static Mesh Barrel() => Lathe("kong_barrel", new[] { new Ring(0, 0.004f, 0), new Ring(0.105f, 0, 0.02f), new Ring(0.110f, 0.010f, 0.03f),
@@ -173,7 +173,7 @@ namespace KongStrong
         public static Mesh Canister()
         {
             var body = Lathe("kong_canister_body", new[] { new Ring(0, 0.004f, 0), new Ring(0.150f, 0, 0.02f), new Ring(0.170f, 0.020f, 0.05f),
-                new Ring(0.170f, 0.430f, 0.80f), new Ring(0.150f, 0.470f, 0.86f), new Ring(DoorThickness, 0.490f, 0.86f), new Ring(0, 0.492f, 0.86f) }, 40, RoundedSquare, 0.7f);
+                new Ring(0.170f, 0.430f, 0.80f), new Ring(0.150f, 0.470f, 0.86f), new Ring(0.060f, 0.490f, 0.86f), new Ring(0, 0.492f, 0.86f) }, 40, RoundedSquare, 0.7f);
 
             // The cap is limited to U 0.62–0.98 of the atlas, the same strip the spigot uses.
             var lid = Lathe("kong_canister_cap", new[] { new Ring(0, 0.470f, 0.9f), new Ring(0.035f, 0.470f, 0.9f), new Ring(0.035f, 0.530f, 0.97f), new Ring(0, 0.532f, 1) },
