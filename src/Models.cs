@@ -31,7 +31,7 @@ namespace KongStrong
         {
             // Cross-section point at angle a. With no shape this is the unit circle, and depth
             // only scales its Z part.
-            Vector2 Section(float a) { float cn = shape?.Invoke(a) ?? 1; return new Vector2(Mathf.Cos(a) * cn, Mathf.Sin(a) * cn * depth); }
+            Vector2 Section(float a) { float scale = shape?.Invoke(a) ?? 1; return new Vector2(Mathf.Cos(a) * scale, Mathf.Sin(a) * scale * depth); }
             Vector2 Point(int i) => new Vector2(profile[i].R, profile[i].Y);
             int count = profile.Length;
             var normals = new Vector2[count];
@@ -176,18 +176,18 @@ namespace KongStrong
                 new Ring(0.170f, 0.430f, 0.80f), new Ring(0.150f, 0.470f, 0.86f), new Ring(0.060f, 0.490f, 0.86f), new Ring(0, 0.492f, 0.86f) }, 40, RoundedSquare, 0.7f);
 
             // The cap is limited to U 0.62–0.98 of the atlas, the same strip the spigot uses.
-            var lid = Lathe("kong_canister_cap", new[] { new Ring(0, 0.470f, 0.9f), new Ring(0.035f, 0.470f, 0.9f), new Ring(0.035f, 0.530f, 0.97f), new Ring(0, 0.532f, 1) },
+            var cap = Lathe("kong_canister_cap", new[] { new Ring(0, 0.470f, 0.9f), new Ring(0.035f, 0.470f, 0.9f), new Ring(0.035f, 0.530f, 0.97f), new Ring(0, 0.532f, 1) },
                 16, null, 1f, 0.62f, 0.98f);
             var handleUv = new Rect(0.45f, 0.40f, 0.05f, 0.05f);
             // The box centre sits at half its height, so the post stands on its local origin, from
             // y = 0 to y = 0.07.
-            var lugs = Box("kong_canister_post", new Vector3(0, 0.035f, 0), new Vector3(0.03f, 0.07f, 0.045f), handleUv);
-            var bridge = Box("kong_canister_bar", Vector3.zero, new Vector3(0.15f, 0.03f, 0.045f), handleUv);
+            var post = Box("kong_canister_post", new Vector3(0, 0.035f, 0), new Vector3(0.03f, 0.07f, 0.045f), handleUv);
+            var bar = Box("kong_canister_bar", Vector3.zero, new Vector3(0.15f, 0.03f, 0.045f), handleUv);
 
             return Combine("kong_canister",
-                (body, Matrix4x4.identity), (lid, At(-0.085f, 0, 0)),
-                (lugs, At(0.02f, 0.47f, 0, 0)), (lugs, At(0.15f, 0.47f, 0, 0)),
-                (bridge, At(0.085f, 0.555f, 0)));
+                (body, Matrix4x4.identity), (cap, At(-0.085f, 0, 0)),
+                (post, At(0.02f, 0.47f, 0, 0)), (post, At(0.15f, 0.47f, 0, 0)),
+                (bar, At(0.085f, 0.555f, 0)));
         }
 
         public static Mesh FridgeBody() => Box("kong_fridge_body", new Vector3(0, 0.8f, 0), new Vector3(FridgeWidth, FridgeHeight, FridgeDepth),
@@ -197,10 +197,10 @@ namespace KongStrong
 
         public static Mesh Automat()
         {
-            var grid = new Rect(0, 0, 0.5f, 1);
-            var grid2 = new Rect(0.5f, 0, 0.42f, 1);
-            var lips = new Rect(0.96f, 0.3f, 0.03f, 0.3f);
-            return Box("kong_automat", new Vector3(0f, 0.95f, 0f), new Vector3(1f, 1.9f, 0.8f), grid, grid2, grid2, grid2, lips, lips);
+            var front = new Rect(0, 0, 0.5f, 1);
+            var sides = new Rect(0.5f, 0, 0.42f, 1);
+            var ends = new Rect(0.96f, 0.3f, 0.03f, 0.3f);
+            return Box("kong_automat", new Vector3(0f, 0.95f, 0f), new Vector3(1f, 1.9f, 0.8f), front, sides, sides, sides, ends, ends);
         }
 
         public static Mesh PyramidRow(int row)
@@ -223,9 +223,9 @@ namespace KongStrong
 
         public static Mesh TapStand()
         {
-            var su = new Rect(0, 0, 1, 1);
-            var plate = Box("kong_tap_plate", Vector3.zero, new Vector3(0.48f, 0.04f, 0.36f), su);
-            var leg = Box("kong_tap_leg", Vector3.zero, new Vector3(0.05f, 0.6f, 0.05f), su);
+            var whole = new Rect(0, 0, 1, 1);
+            var plate = Box("kong_tap_plate", Vector3.zero, new Vector3(0.48f, 0.04f, 0.36f), whole);
+            var leg = Box("kong_tap_leg", Vector3.zero, new Vector3(0.05f, 0.6f, 0.05f), whole);
             return Combine("kong_tap_stand", (plate, At(0, 0.6f, 0)),
                 (leg, At(0.2f, 0.3f, 0.14f)), (leg, At(-0.2f, 0.3f, 0.14f)),
                 (leg, At(0.2f, 0.3f, -0.14f)), (leg, At(-0.2f, 0.3f, -0.14f)));
@@ -233,10 +233,10 @@ namespace KongStrong
 
         public static Mesh TapCanister()
         {
-            var tap = Lathe("kong_spigot", new[] { new Ring(0, 0, 0.9f), new Ring(0.016f, 0, 0.9f), new Ring(0.016f, 0.090f, 0.97f), new Ring(0, 0.092f, 1) }, 12, null, 1, 0.62f, 0.98f);
+            var spigot = Lathe("kong_spigot", new[] { new Ring(0, 0, 0.9f), new Ring(0.016f, 0, 0.9f), new Ring(0.016f, 0.090f, 0.97f), new Ring(0, 0.092f, 1) }, 12, null, 1, 0.62f, 0.98f);
             return Combine("kong_tap_canister",
                 (Canister(), At(0, 0.62f, 0)),
-                (tap, At(0f, 0.68f, 0.10f, 0, 90)));
+                (spigot, At(0f, 0.68f, 0.10f, 0, 90)));
         }
     }
 }
