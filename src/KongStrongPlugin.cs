@@ -338,8 +338,8 @@ namespace KongStrong
             }
             // The tap uses the SugarFree effect, falls back to XXL, and gets null when neither
             // drink is enabled or neither was added.
-            KongTap.Effect = _effects.TryGetValue("SugarFree", out SE_Kong taste) ? taste
-                : _effects.TryGetValue("XXL", out SE_Kong any) ? any : null;
+            KongTap.Effect = _effects.TryGetValue("SugarFree", out SE_Kong sugarFree) ? sugarFree
+                : _effects.TryGetValue("XXL", out SE_Kong xxl) ? xxl : null;
             // Pieces are registered last, so their recipes can name drink prefabs that now exist.
             Pieces.Register(ParseRequirements, Try);
         }
